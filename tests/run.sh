@@ -8,7 +8,7 @@ until (: </dev/tcp/127.0.0.1/$P) 2>/dev/null; do sleep .1; done
 pass=0 fail=0 staff="/user=staff@lormedor.com /password=staff-pass" task="$T/LORMEDOR IT Asset Agent"
 check() { if eval "$2"; then pass=$((pass + 1)); else fail=$((fail + 1)); echo "FAIL: $1"; fi; }
 setup() { mono src/bin/Debug/net48/AgentSetup.exe /api=http://127.0.0.1:$P "$@" >/dev/null 2>&1; }
-answer() { xdotool search --sync --name "LORMEDOR IT Asset Agent" windowfocus --sync; sleep 1; xdotool "$@"; }
+answer() { xdotool search --sync --onlyvisible --name "LORMEDOR IT Asset Agent" windowfocus --sync; sleep 1; xdotool "$@"; }
 installed() { # token, customer name, folder
   for i in {1..20}; do [ -f $3/agent.log ] && break; sleep .5; done
   grep -q "\"Token\":\"$1\".*\"CustomerName\":\"$2\"" $3/agent.json && [ -x $3/agent.exe -a -f "$task DAILY" -a -f "$task ONLOGON" -a -f $3/agent.log ]
