@@ -50,7 +50,7 @@ namespace Lormedor.AgentSetup
                     if (MessageBox.Show("ต้องการถอนการติดตั้ง LORMEDOR IT Asset Agent ใช่ไหม?", "LORMEDOR IT Asset Agent",
                             MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return 1;
                 }
-                var log = new System.Text.StringBuilder();
+                var log = new StringBuilder();
                 try { Installer.Uninstall(s => { log.AppendLine(s); }); }
                 catch (Exception ex)
                 {
@@ -100,7 +100,6 @@ namespace Lormedor.AgentSetup
 
                 try
                 {
-                    Action<string> logger = null;
                     // The log is overwritten on each run and is written as UTF-8 without a
                     // byte-order mark.
                     using (var lg = new System.IO.StreamWriter(log, false, new UTF8Encoding(false)))
@@ -115,11 +114,9 @@ namespace Lormedor.AgentSetup
                                     if (c.Id == opt.CustomerId) opt.CustomerName = c.Name;
                         }
                         catch (Exception e) { lg.WriteLine("customer lookup: " + e.Message); }
-                        Options o = opt;
                         // The writer is flushed after every line so the log keeps progress even if
                         // Install throws partway through.
-                        logger = s => { lg.WriteLine(s); lg.Flush(); };
-                        Installer.Install(o, logger);
+                        Installer.Install(opt, s => { lg.WriteLine(s); lg.Flush(); });
                     }
                     return 0;
                 }
