@@ -14,9 +14,9 @@ class Handler(BaseHTTPRequestHandler):
 
     def do_POST(self):
         r = json.loads(self.rfile.read(int(self.headers['Content-Length'])))
-        a = [a for a in data['accounts'] if [a['email'], a['password']] == [r.get('email'), r.get('password')]]
-        if self.path != '/enroll' or not a: return self.answer(401)
-        cid = a[0]['customer'] or r.get('customerId')
+        match = [a for a in data['accounts'] if [a['email'], a['password']] == [r.get('email'), r.get('password')]]
+        if self.path != '/enroll' or not match: return self.answer(401)
+        cid = match[0]['customer'] or r.get('customerId')
         c = customers.get(cid, {})
         if cid and not c: return self.answer(404)
         self.answer(200, {'token': c.get('token', ''), 'customerId': cid, 'customerName': c.get('name')})
